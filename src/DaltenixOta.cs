@@ -173,6 +173,7 @@ namespace CD34_Update_Tool
             }
 
             pixart.MessageChanged += OTA_MessageChange;
+            Config.UpdateFilePath = isLocal ? sFwPath : null;
             pixart.GetUpdateInformation(battery, CurrentVersion);
         }
 

@@ -168,9 +168,11 @@ namespace CD34_Update_Tool
             if (isLocal)
             {
                 Config.UpdateFilePath = sFwPath;
+                ReadBinFile(Config.UpdateFilePath);
             }
 
-            // The image is set in GetUpdateInformation, so that call must come first.
+            // The bundled image is set in GetUpdateInformation, so that call must come first; a
+            // local file replaces it above.
             if (bin_datas.Length != 0)
             {
                 Console.WriteLine(bin_datas.Length);
@@ -329,7 +331,7 @@ namespace CD34_Update_Tool
             // ceil(1000 / 235) = 5.
             package_apply = (int)Math.Ceiling(fileLen_get / 235.0);
 
-            PixartUpdate(false, "");
+            PixartUpdate(Config.UpdateFilePath != null, Config.UpdateFilePath);
         }
 
         /**
