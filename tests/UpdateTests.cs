@@ -51,7 +51,7 @@ namespace CD34_Update_Tool.Tests
                 ended.Set();
             };
             ota.FindDevice(Devices.Keyboard);
-            SpinWait.SpinUntil(() => found != null && found.Count == 1, 5000);
+            Assert.True(SpinWait.SpinUntil(() => found != null && found.Count == 1, 5000));
             ota.ConnectDevice(found[0]);
             Assert.True(informed.Wait(5000));
             Assert.True(ota.CheckUpdate().Item1);
