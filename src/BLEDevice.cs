@@ -355,8 +355,13 @@ namespace CD34_Update_Tool
         /// </summary>
         private async void GetInfo(string s_uuid, string c_uuid)
         {
-            // Returns null when the key was not discovered.
+            // Returns null when the key was not discovered; the chain then stops as after a failed
+            // read.
             var characteristic = FilterCharacteristic(s_uuid, c_uuid);
+            if (characteristic == null)
+            {
+                return;
+            }
             GattReadResult result = await characteristic.ReadValueAsync(BluetoothCacheMode.Uncached);
             if (result.Status == GattCommunicationStatus.Success)
             {
@@ -436,7 +441,7 @@ namespace CD34_Update_Tool
                         option = GattWriteOption.WriteWithoutResponse;
                     }
 
-                characteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(datas), option);
+                await characteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(datas), option);
                 Console.WriteLine("发送数据：" + BitConverter.ToString(datas));
 
             }            

@@ -81,9 +81,14 @@ namespace CD34_Update_Tool
             {
                 deviceSearch.StopWatcher();
                 Thread.Sleep(500);
-                // This is null if deviceId was not found in the current search, and the handlers
-                // below are attached only for this connection.
+                // This is null if deviceId was not found in the current search, which is reported
+                // as a failed connection; the handlers below are attached only for this connection.
                 deviceBLE = deviceSearch.GetBLEDeviceAsync(deviceId).Result;
+                if (deviceBLE == null)
+                {
+                    OnConnected?.Invoke(false);
+                    return;
+                }
                 deviceBLE.OnConnected += Device_OnConnected;
                 deviceBLE.OnServiceScan += Device_OnServiceScan;
                 deviceBLE.OnNotification += Device_OnNotification;
@@ -132,15 +137,15 @@ namespace CD34_Update_Tool
             {
                 string[] ver = CurrentVersion.Split('.');
                 string[] currver = dev_software.Split('.');
-                // Index 0 is skipped because it holds the shared prefix, such as "CD34 1". An
-                // update is offered as soon as any later bundled part is greater than or equal to
-                // the device's part, so 160 against 150 gives true. Both strings must have the
-                // same number of dot-separated numeric parts.
+                // Index 0 is skipped because it holds the shared prefix, such as "CD34 1". The first
+                // later part that differs decides: an update is offered only when the bundled part
+                // is greater, so 160 against 150 gives true and an equal version gives false. Both
+                // strings must have the same number of dot-separated numeric parts.
                 for (int i = 1; i < ver.Length; i++)
                 {
-                    if (Convert.ToInt32(ver[i]) >= Convert.ToInt32(currver[i]))
+                    if (Convert.ToInt32(ver[i]) != Convert.ToInt32(currver[i]))
                     {
-                        canUpdate = true;
+                        canUpdate = Convert.ToInt32(ver[i]) > Convert.ToInt32(currver[i]);
                         break;
                     }
                 }
@@ -157,6 +162,13 @@ namespace CD34_Update_Tool
         }
         public void Upgrade(bool isLocal = false, string sFwPath = "")
         {
+            // CheckUpdate has to run first, because it is the only place CurrentVersion is set.
+            if (CurrentVersion == "")
+            {
+                MessageBox.Show("Firmware version check error.");
+                return;
+            }
+
             // Detaches this class's handlers so the OTA routine can drive the device without
             // connection events reaching this class during the update.
             deviceBLE.OnConnected -= Device_OnConnected;
@@ -165,13 +177,6 @@ namespace CD34_Update_Tool
             deviceBLE.OnDataReceive -= Device_OnDataReceive;
             deviceBLE.OnDeviceInfoReceive -= Device_OnDeviceInfoReceive;
             pixart = new Pixart(deviceBLE);
-            // CheckUpdate has to run first, because it is the only place CurrentVersion is set.
-            if (CurrentVersion == "")
-            {
-                MessageBox.Show("Firmware version check error.");
-                return;
-            }
-
             pixart.MessageChanged += OTA_MessageChange;
             Config.UpdateFilePath = isLocal ? sFwPath : null;
             pixart.GetUpdateInformation(battery, CurrentVersion);

@@ -107,10 +107,11 @@ namespace CD34_Update_Tool
 
             // Set by FindDevice when a search is asked for while the watcher is still running; the
             // watcher is restarted here once it has fully stopped, and the flag is cleared so the
-            // restart happens only once.
+            // restart happens only once. Earlier results are cleared, as FindDevice does.
             if (isKeepWatch)
             {
                 isKeepWatch = false;
+                informations.Clear();
                 deviceWatcher.Start();
             }
         }
@@ -134,10 +135,10 @@ namespace CD34_Update_Tool
         public async Task<BluetoothLEDevice> GetConnectedAsync(string devid)
         {
             BluetoothLEDevice btDevice = await BluetoothLEDevice.FromIdAsync(devid);
-            Console.WriteLine("==="+btDevice.Name);
+            Console.WriteLine("==="+btDevice?.Name);
             // Unlike the search, this needs an exact, case-sensitive name match and a live
-            // connection, otherwise it returns null.
-            if ((btDevice.Name.Equals(this.localName)) && btDevice.ConnectionStatus == BluetoothConnectionStatus.Connected)
+            // connection, otherwise it returns null, as it does for an unavailable device.
+            if (btDevice != null && (btDevice.Name.Equals(this.localName)) && btDevice.ConnectionStatus == BluetoothConnectionStatus.Connected)
             {
                 return btDevice;
             }
@@ -169,8 +170,9 @@ namespace CD34_Update_Tool
             int count = 0;
             BLEDevice bleDevice = null;
             // Each stored device is opened again; failures are logged and skipped, so one
-            // unreachable entry does not stop the loop.
-            foreach (KeyValuePair<string, DeviceInformation> kv in informations)
+            // unreachable entry does not stop the loop. A copy is walked, since the watcher's
+            // callbacks may change the stored devices while a device is opened.
+            foreach (KeyValuePair<string, DeviceInformation> kv in informations.ToList())
             {
                 try
                 {

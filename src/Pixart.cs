@@ -350,6 +350,9 @@ namespace CD34_Update_Tool
             }
             else if (datas[0] == 0x09 && datas[1] == 0x06)
             {
+                // The final reply also answers a full batch, and no packet is left to send.
+                isResponse = true;
+                timer_send.Enabled = false;
                 byte[] result = new byte[2]{0x09, 0x06};
                 pixartDevice.WriteDatasAsync(command, Config.serviceUuid, Config.characUuid_receive, result);
                 UpdateComplete();

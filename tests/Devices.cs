@@ -12,7 +12,7 @@ namespace CD34_Update_Tool.Tests
     {
         public const string Keyboard = "GALVORIO Ultrathin Keyboard";
 
-        public static string Line(string software = "CD34 1.0.0.150", int battery = 80, bool connected = true, string name = Keyboard)
+        public static string Line(string software = "CD34 1.0.0.150", int? battery = 80, bool connected = true, string name = Keyboard)
         {
             return string.Join("|", name, connected, "GALVORIO", "CD34", software, software, battery);
         }

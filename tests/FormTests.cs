@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -95,9 +96,33 @@ namespace CD34_Update_Tool.Tests
             }
         }
 
+        [Fact]
+        public void AKeyboardWithoutABatteryServiceLeavesTheProgramRunning()
+        {
+            // Runs the program itself: the test host outlives an unhandled exception, a program does not.
+            Devices.Write(Devices.Line(battery: null));
+            ProcessStartInfo start = new ProcessStartInfo("mono", new Uri(typeof(Form1).Assembly.CodeBase).LocalPath) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process program = Process.Start(start))
+            {
+                string line;
+                while ((line = program.StandardOutput.ReadLine()) != null && line != "Notify True")
+                {
+                }
+                bool exited = program.WaitForExit(2000);
+                if (!exited)
+                {
+                    program.Kill();
+                }
+                Assert.Equal("Notify True", line);
+                Assert.False(exited);
+            }
+        }
+
         [Theory]
         [InlineData("CD34 3.0.0.1")]
         [InlineData("CD34 1.1.1.170")]
+        [InlineData("CD34 1.0.0.160")]
+        [InlineData("CD34 1.0.1.100")]
         public void AKeyboardWithNothingNewerIsUpToDate(string software)
         {
             Devices.Write(Devices.Line(software));

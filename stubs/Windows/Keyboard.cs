@@ -107,12 +107,13 @@ namespace Windows.Devices.Bluetooth
                     new GattCharacteristic(0x2a24, GattCharacteristicProperties.Read, Encoding.ASCII.GetBytes(fields[3])),
                     new GattCharacteristic(0x2a26, GattCharacteristicProperties.Read, Encoding.ASCII.GetBytes(fields[4])),
                     new GattCharacteristic(0x2a28, GattCharacteristicProperties.Read, Encoding.ASCII.GetBytes(fields[5]))),
-                new GattDeviceService(0x180f,
+                // An empty Battery field leaves the battery service out.
+                fields[6].Length == 0 ? null : new GattDeviceService(0x180f,
                     new GattCharacteristic(0x2a19, GattCharacteristicProperties.Read, new[] { byte.Parse(fields[6]) })),
                 new GattDeviceService(0xe600,
                     notifier,
                     new GattCharacteristic(0xe602, GattCharacteristicProperties.WriteWithoutResponse, null, Write))
-            };
+            }.Where(service => service != null).ToList();
         }
 
         /// <summary>
