@@ -92,7 +92,7 @@ namespace CD34_Update_Tool
             kbBattery = battery;
             command = Command.UpdateInfo;
 
-            byte[] datasArray_lenght_light = new byte[] { 0x09, 0x01 };
+            byte[] header = new byte[] { 0x09, 0x01 };
 
             // Only a version equal to Config.InternalVersion1 gets the first image; every other
             // version, including an empty one, gets the second.
@@ -117,15 +117,15 @@ namespace CD34_Update_Tool
 
             ver.CopyTo(data, 2);
 
-            byte[] datasArray_lenght_light2 = new byte[] { 0x02, 0x02, 0x00, 0x00 };
-            byte[] datasArray_lenght_light3 = new byte[] { 0x03, 0x01, 0x00 };
+            byte[] fixedField2 = new byte[] { 0x02, 0x02, 0x00, 0x00 };
+            byte[] fixedField3 = new byte[] { 0x03, 0x01, 0x00 };
 
-            byte[] byteDAtaExternal = new byte[datasArray_lenght_light.Length + data.Length + datasArray_lenght_light2.Length + datasArray_lenght_light3.Length];
-            datasArray_lenght_light.CopyTo(byteDAtaExternal, 0);
-            data.CopyTo(byteDAtaExternal, datasArray_lenght_light.Length);
-            datasArray_lenght_light2.CopyTo(byteDAtaExternal, datasArray_lenght_light.Length + data.Length);
-            datasArray_lenght_light3.CopyTo(byteDAtaExternal, datasArray_lenght_light.Length + data.Length + datasArray_lenght_light2.Length);
-            pixartDevice.WriteDatasAsync(command, Config.serviceUuid, Config.characUuid_receive, byteDAtaExternal);
+            byte[] request = new byte[header.Length + data.Length + fixedField2.Length + fixedField3.Length];
+            header.CopyTo(request, 0);
+            data.CopyTo(request, header.Length);
+            fixedField2.CopyTo(request, header.Length + data.Length);
+            fixedField3.CopyTo(request, header.Length + data.Length + fixedField2.Length);
+            pixartDevice.WriteDatasAsync(command, Config.serviceUuid, Config.characUuid_receive, request);
         }
 
         public void UpdateParameter()
@@ -135,9 +135,9 @@ namespace CD34_Update_Tool
             timer_timeout.Enabled = true;
 
             command = Command.UpdateParameter;
-            byte[] datasArray_lenght_light = new byte[] { 0x09, 0x02 };
+            byte[] request = new byte[] { 0x09, 0x02 };
 
-            pixartDevice.WriteDatasAsync(command, Config.serviceUuid, Config.characUuid_receive, datasArray_lenght_light);
+            pixartDevice.WriteDatasAsync(command, Config.serviceUuid, Config.characUuid_receive, request);
         }
 
         public void EnableUpdateStatus(int status)
@@ -148,12 +148,12 @@ namespace CD34_Update_Tool
 
             command = Command.EnableUpdateStatus;
 
-            byte[] datasArray_lenght_light = new byte[] { 0x09, 0x09, 0x01, 0x01, 0x00 };
+            byte[] request = new byte[] { 0x09, 0x09, 0x01, 0x01, 0x00 };
 
             // The status byte goes in the last position; only its low 8 bits are kept.
-            datasArray_lenght_light[datasArray_lenght_light.Length - 1] = (byte)status;
+            request[request.Length - 1] = (byte)status;
 
-            pixartDevice.WriteDatasAsync(command, Config.serviceUuid, Config.characUuid_receive, datasArray_lenght_light);
+            pixartDevice.WriteDatasAsync(command, Config.serviceUuid, Config.characUuid_receive, request);
 
             // A status of 0 means the parameter reply had the wrong header. The request is still
             // sent, and the run ends with this message.
@@ -227,14 +227,14 @@ namespace CD34_Update_Tool
             
             // Byte 3 gives the length of a status code starting at byte 4, read big-endian; only
             // the value 100000 allows the update to continue.
-            byte[] bytesPID = new byte[datas[3]];
+            byte[] bytesCode = new byte[datas[3]];
 
-            for (int i = 0; i < bytesPID.Length; i++)
+            for (int i = 0; i < bytesCode.Length; i++)
             {
-                bytesPID[i] = datas[i + 4];
+                bytesCode[i] = datas[i + 4];
             }
-            string sPID = ToHexString(bytesPID);
-            int code = Convert.ToInt32(sPID, 16);
+            string sCode = ToHexString(bytesCode);
+            int code = Convert.ToInt32(sCode, 16);
 
             if (code != 100000)
             {
@@ -265,22 +265,21 @@ namespace CD34_Update_Tool
                 // Byte 3 is the length of the wait-timeout field at byte 4. The byte after it is
                 // skipped, and the next byte is the length of the restart-timeout field that
                 // follows.
-                byte[] bytesPID = new byte[datas[3]];
-                for (int i = 0; i < bytesPID.Length; i++)
+                byte[] bytesWaitTimeout = new byte[datas[3]];
+                for (int i = 0; i < bytesWaitTimeout.Length; i++)
                 {
-                    bytesPID[i] = datas[i + 4];
+                    bytesWaitTimeout[i] = datas[i + 4];
                 }
-                string sPID = string.Empty;
-                sPID = ToHexString(bytesPID);
-                waitTimeout = Convert.ToInt32(sPID, 16);
+                string sTimeout = ToHexString(bytesWaitTimeout);
+                waitTimeout = Convert.ToInt32(sTimeout, 16);
 
-                byte[] bytesVID = new byte[datas[5 + datas[3]]];
-                for (int i = 0; i < bytesVID.Length; i++)
+                byte[] bytesRestartTimeout = new byte[datas[5 + datas[3]]];
+                for (int i = 0; i < bytesRestartTimeout.Length; i++)
                 {
-                    bytesVID[i] = datas[i + 6 + datas[3]];
+                    bytesRestartTimeout[i] = datas[i + 6 + datas[3]];
                 }
-                sPID = ToHexString(bytesVID);
-                restartTimeout = Convert.ToInt32(sPID, 16);
+                sTimeout = ToHexString(bytesRestartTimeout);
+                restartTimeout = Convert.ToInt32(sTimeout, 16);
 
 
                 response = false;
@@ -329,7 +328,7 @@ namespace CD34_Update_Tool
 
             // This is the number of packets per batch; for example, a file length of 1000 gives
             // ceil(1000 / 235) = 5.
-            package_apply = (int)Math.Ceiling(fileLen_get / 235.0);
+            package_apply = (int)Math.Ceiling(fileLen_get / (double)packageLen);
 
             PixartUpdate(Config.UpdateFilePath != null, Config.UpdateFilePath);
         }
@@ -431,7 +430,6 @@ namespace CD34_Update_Tool
 
                 //二进制读取器，用于读取二进制文件；
                 BinaryReader binaryReader = new BinaryReader(fileStream);
-                StringBuilder sb = new StringBuilder();
 
                 //获取文件的数据，转为二进制；然后将转换后的数据放到字节数组中；
                 bin_datas = binaryReader.ReadBytes((int)fileStream.Length);
@@ -454,19 +452,19 @@ namespace CD34_Update_Tool
                 bin_index++;
                 // Chunk n starts at (n - 1) * 235. The last chunk carries the remaining bytes;
                 // once none remain, the tick does nothing.
-                int hexfileindex = (bin_index - 1) * packageLen;
+                int offset = (bin_index - 1) * packageLen;
 
-                long cutBit = bin_datas.Length - hexfileindex;
-                if (cutBit > 0)
+                int remaining = bin_datas.Length - offset;
+                if (remaining > 0)
                 {
                     int packageLength;
-                    if (cutBit >= packageLen)
+                    if (remaining >= packageLen)
                     {
                         packageLength = packageLen;
                     }
                     else
                     {
-                        packageLength = (int)cutBit;
+                        packageLength = remaining;
                     }
 
                     byte[] data = new byte[packageLength + 3];
@@ -478,7 +476,7 @@ namespace CD34_Update_Tool
 
                     for (int i = 0; i < packageLength; i++)
                     {
-                        data[3 + i] = bin_datas[hexfileindex + i];
+                        data[3 + i] = bin_datas[offset + i];
 
                     }
 
