@@ -192,13 +192,11 @@ namespace CD34_Update_Tool
             {
                 if (device != null)
                 {
-                    BluetoothLEDevice d = device;
-                    CancellationTokenSource ss = new CancellationTokenSource(5000);
+                    CancellationTokenSource timeout = new CancellationTokenSource(5000);
                     
                     // Uncached makes the device be queried again instead of taking services from
                     // the Windows cache.
-                    var cacheMode = BluetoothCacheMode.Uncached;
-                    var serviceResult = await Task.Run(() => d.GetGattServicesAsync(cacheMode), ss.Token).Result;
+                    var serviceResult = await Task.Run(() => device.GetGattServicesAsync(BluetoothCacheMode.Uncached), timeout.Token).Result;
 
                     if (serviceResult.Status == GattCommunicationStatus.Success)
                     {
@@ -366,14 +364,14 @@ namespace CD34_Update_Tool
             if (result.Status == GattCommunicationStatus.Success)
             {
 
-                byte[] t = new byte[0];
-                CryptographicBuffer.CopyToByteArray(result.Value, out t);
+                byte[] value;
+                CryptographicBuffer.CopyToByteArray(result.Value, out value);
                 // The command field picks both the branch here and the next read. The chain runs
                 // Manufacture, ModelNumber, Firmware, Software, Battery. A failed read stops it,
                 // and OnDeviceInfoReceive is then not raised.
                 if (command == Command.Manufacture)
                 {
-                    dev_manufacture = Encoding.ASCII.GetString(t);
+                    dev_manufacture = Encoding.ASCII.GetString(value);
                     DicDeviceInfo.Add(command.ToString(), dev_manufacture);
                     GetModelNumber();
 
@@ -381,26 +379,26 @@ namespace CD34_Update_Tool
                 }
                 else if (command == Command.ModelNumber)
                 {
-                    dev_model = Encoding.ASCII.GetString(t);
+                    dev_model = Encoding.ASCII.GetString(value);
                     DicDeviceInfo.Add(command.ToString(), dev_model);
                     GetFirmwareRevision();
                 }
                 else if (command == Command.Firmware)
                 {
-                    dev_firmware = Encoding.ASCII.GetString(t);
+                    dev_firmware = Encoding.ASCII.GetString(value);
                     DicDeviceInfo.Add(command.ToString(), dev_firmware);
                     GetSoftware();
                 }
                 else if (command == Command.Software)
                 {
-                    dev_software = Encoding.ASCII.GetString(t);
+                    dev_software = Encoding.ASCII.GetString(value);
                     DicDeviceInfo.Add(command.ToString(), dev_software);
                     GetBattery();
                 }
                 else if (command == Command.Battery)
                 {
                     // Battery level is taken from the first byte only, so it lies in 0..255.
-                    battery = t[0];
+                    battery = value[0];
                     // Add throws on a duplicate key, which is why GetDeviceInformation gives a new
                     // dictionary before each chain.
                     DicDeviceInfo.Add(command.ToString(), battery.ToString());
@@ -414,19 +412,18 @@ namespace CD34_Update_Tool
         {
 
             Console.WriteLine(args.CharacteristicValue);
-            byte[] t ;
-            CryptographicBuffer.CopyToByteArray(args.CharacteristicValue, out t);
-            Console.WriteLine("接收数据：" +BitConverter.ToString(t));
+            byte[] value;
+            CryptographicBuffer.CopyToByteArray(args.CharacteristicValue, out value);
+            Console.WriteLine("接收数据：" +BitConverter.ToString(value));
             // Data is tagged with the command set by the last WriteDatasAsync or info read, not
             // with the characteristic it came from. The cuuid argument is always empty.
-            OnDataReceive?.Invoke(command, "", t);
+            OnDataReceive?.Invoke(command, "", value);
         }
 
         public async Task WriteDatasAsync(Command comm,string s_uuid, string c_uuid, byte[] datas)
         {
             // Stored so that notifications that follow are reported under this command.
             command = comm;
-            var code = string.Format("{0}-{1}", s_uuid, c_uuid);           
             var characteristic = FilterCharacteristic(s_uuid, c_uuid);
             // If the characteristic was not discovered, nothing is written and no error is
             // reported.

@@ -142,7 +142,6 @@ namespace CD34_Update_Tool
             {
                 return btDevice;
             }
-            ;
             return null;
         }
         #endregion
