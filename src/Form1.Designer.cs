@@ -48,7 +48,7 @@ namespace CD34_Update_Tool
             this.panel_Main = new System.Windows.Forms.Panel();
             this.panel_Error = new System.Windows.Forms.Panel();
             this.button_Exit = new System.Windows.Forms.Button();
-            this.label15 = new System.Windows.Forms.Label();
+            this.label_Error = new System.Windows.Forms.Label();
             this.timer_Detect = new System.Windows.Forms.Timer(this.components);
             this.panel_Progress.SuspendLayout();
             this.panel_Main.SuspendLayout();
@@ -182,7 +182,7 @@ namespace CD34_Update_Tool
             // panel_Error
             // 
             this.panel_Error.Controls.Add(this.button_Exit);
-            this.panel_Error.Controls.Add(this.label15);
+            this.panel_Error.Controls.Add(this.label_Error);
             this.panel_Error.Location = new System.Drawing.Point(0, 1);
             this.panel_Error.Name = "panel_Error";
             this.panel_Error.Size = new System.Drawing.Size(624, 228);
@@ -199,15 +199,15 @@ namespace CD34_Update_Tool
             this.button_Exit.UseVisualStyleBackColor = true;
             this.button_Exit.Click += new System.EventHandler(this.button_Exit_Click);
             // 
-            // label15
+            // label_Error
             // 
-            this.label15.Font = new System.Drawing.Font("微软雅黑", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
-            this.label15.Location = new System.Drawing.Point(12, 25);
-            this.label15.Name = "label15";
-            this.label15.Size = new System.Drawing.Size(600, 87);
-            this.label15.TabIndex = 4;
-            this.label15.Text = "Make sure that the AC adapter is connected to the system and outlet.";
-            this.label15.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.label_Error.Font = new System.Drawing.Font("微软雅黑", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
+            this.label_Error.Location = new System.Drawing.Point(12, 25);
+            this.label_Error.Name = "label_Error";
+            this.label_Error.Size = new System.Drawing.Size(600, 87);
+            this.label_Error.TabIndex = 4;
+            this.label_Error.Text = "Make sure that the AC adapter is connected to the system and outlet.";
+            this.label_Error.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
             // timer_Detect
             // 
@@ -253,7 +253,7 @@ namespace CD34_Update_Tool
         private System.Windows.Forms.Panel panel_Main;
         private System.Windows.Forms.Panel panel_Error;
         private System.Windows.Forms.Button button_Exit;
-        private System.Windows.Forms.Label label15;
+        private System.Windows.Forms.Label label_Error;
         private System.Windows.Forms.Timer timer_Detect;
 
     }

@@ -85,7 +85,6 @@ namespace CD34_Update_Tool
         private async void Device_OnScan(List<string> deviceList)
         {
             Console.WriteLine("Device_OnScan : " + deviceList.Count.ToString());
-            listDevice = new List<string>();
             listDevice = deviceList;
         }
 
@@ -217,7 +216,7 @@ namespace CD34_Update_Tool
             {
                 panel_Error.Visible = true;
                 panel_Main.Visible = false;
-                label15.Text = sContent;
+                label_Error.Text = sContent;
             }));
         }
 

@@ -49,7 +49,7 @@ namespace CD34_Update_Tool
                 {
                     // comment : ShowWindow: The window is brought to the top of the Z order. If the window is a top-level window, it is activated.  
                     // 来一个通知告诉程序该跳出来显示自己了
-                    ShowWindowAsync(instance.MainWindowHandle, 4);//显示，可以注释掉
+                    ShowWindowAsync(instance.MainWindowHandle, SW_SHOWNOACTIVATE);//显示，可以注释掉
                     SetForegroundWindow(instance.MainWindowHandle);//放到前端
                 }
             }

@@ -37,7 +37,7 @@ namespace CD34_Update_Tool.Tests
         {
             form.Show();
             Assert.True(Pump(() => !Field<Panel>(form, "panel_Main").Visible && Field<Panel>(form, "panel_Error").Visible));
-            return Field<Label>(form, "label15").Text;
+            return Field<Label>(form, "label_Error").Text;
         }
 
         [Fact]
